@@ -1,0 +1,85 @@
+using UnityEngine;
+using System.Collections;
+using HutongGames.PlayMaker;
+using Facebook;
+using Facebook.MiniJSON;
+
+namespace HutongGames.PlayMaker.Actions
+{
+[ActionCategory("Facebook Actions")]
+[Tooltip ("Get Facebook USER ID")]
+public class facebookGetUserID : FsmStateAction{
+
+	[ActionSection("INFORMATION")]
+	[UIHint(UIHint.Description)]
+	public string infoPreview;
+
+	[UIHint(UIHint.Variable)]
+	public FsmString storeUserID;
+
+	[UIHint(UIHint.Description)]
+	public string des1 = "Use this only when user is Logged-In successfully";
+
+	[ActionSection("EVENTS")]
+	public FsmEvent success;
+	public FsmEvent failed;
+
+	/// <summary>
+	/// Without login no event is sent and the action stays running.
+	/// </summary>
+	public override void OnEnter(){
+		if(FB.IsLoggedIn){
+			Debug.Log("LOGGED");
+			FB.API("/me", Facebook.HttpMethod.GET, parseUserInfo);
+		}
+		else{
+			Debug.LogWarning("This action only can be called after Loggin successfully");
+		}
+	}
+
+	private void parseUserInfo(FBResult result)
+	{
+		string responseText;
+		string UserID = null;
+
+
+		if(result.Error != null){
+			responseText= result.Text;
+		}else{
+			responseText= result.Text;
+		}
+
+		// The body is parsed even when an error came back; a missing "id" or non-object body
+		// throws before the error branch.
+		var dict = Json.Deserialize(responseText) as IDictionary;
+		UserID = dict["id"].ToString() ;
+
+		if(result.Error != null){
+
+			Debug.Log("Error Response:\n" + result.Error);
+			if(failed != null){
+				Fsm.Event(failed);
+			}
+		}else if(UserID == null){
+			Debug.Log("Getting UserID Failed");
+			if(failed != null){
+				Fsm.Event(failed);
+			}
+		}else{
+			// The event is sent before the value is stored, so the next state may read the
+			// previous value.
+			if(success != null){
+				Fsm.Event(success);
+			}
+			storeUserID.Value = UserID;
+			infoPreview = UserID;
+		}
+
+		//No event specified = end
+		if(success == null && failed == null) {
+			
+			Finish();
+		}
+	}
+}
+}

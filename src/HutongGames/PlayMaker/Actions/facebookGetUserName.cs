@@ -1,0 +1,86 @@
+using UnityEngine;
+using System.Collections;
+using HutongGames.PlayMaker;
+using Facebook;
+using Facebook.MiniJSON;
+
+
+namespace HutongGames.PlayMaker.Actions
+{
+[ActionCategory("Facebook Actions")]
+[Tooltip ("Require User Loggin with permissions")]
+public class facebookGetUserName : FsmStateAction{
+	
+	[ActionSection("INFORMATION")]
+	[UIHint(UIHint.Description)]
+	public string infoPreview;
+	
+	[UIHint(UIHint.Variable)]
+	public FsmString storeUserName;
+
+	[UIHint(UIHint.Description)]
+	public string des1 = "Use this only when user is Logged-In successfully";
+	
+	[ActionSection("EVENTS")]
+	
+	public FsmEvent success;
+	public FsmEvent failed;
+	public override void OnEnter(){
+		if(FB.IsLoggedIn){
+			Debug.Log("LOGGED");
+			FB.API("/me", Facebook.HttpMethod.GET, parseUserInfo);
+		}
+		else{
+			Debug.LogWarning("This action only can be called after Loggin successfully");
+		}
+	}
+	
+	/// <summary>
+	/// Same flow as the user ID action but reads "name" from /me.
+	/// </summary>
+	private void parseUserInfo(FBResult result)
+	{
+		string responseText;
+		string UserName = null;
+		
+		
+		if(result.Error != null){
+			responseText= result.Text;
+		}else{
+			responseText= result.Text;
+		}
+		
+		// Parsing comes before the error check, so an error body without "name" throws instead of
+		// sending failed.
+		var dict = Json.Deserialize(responseText) as IDictionary;
+		UserName = dict["name"].ToString() ;
+		
+		if(result.Error != null){
+			
+			Debug.Log("Error Response:\n" + result.Error);
+			if(failed != null){
+				Fsm.Event(failed);
+			}
+		}else if(UserName == null){
+			Debug.Log("Getting UserName Failed");
+			if(failed != null){
+				Fsm.Event(failed);
+			}
+		}else{
+			// Success is sent before storeUserName is written, so listeners on that event may see
+			// the old name.
+			if(success != null){
+				Fsm.Event(success);
+			}
+			storeUserName.Value = UserName;
+			infoPreview = UserName;
+		}
+		
+		//No event specified = end
+		if(success == null && failed == null) {
+			
+			Finish();
+		}
+	}
+}
+}

@@ -213,7 +213,7 @@ public class GameSceneDirector : MonoBehaviour
         int newStarCount = PlayerGameData.instance.GetCurrentLevelData().newStarCount;
         DateTime now = DateTime.Now;
         var gameSpan = now.Ticks - gameStartTime.Ticks;
-        long gameSeconds = gameSpan / 1000;
+        long gameSeconds = gameSpan / TimeSpan.TicksPerSecond;
         AnalyticsManager.instance.GameFinished( gameSeconds, LevelNum, newStarCount, isGameOver );
     }
 

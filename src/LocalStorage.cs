@@ -80,7 +80,7 @@ public class LocalStorage
 		return (T) xmlSerializer.Deserialize(xmlReader);
 	}
 
-	public static int GetInt(MyEnums.LocalStorageKey key, bool encrypted)
+	public static int GetInt(MyEnums.LocalStorageKey key, bool encrypted = false)
 	{
 		if (encrypted)
 		{
@@ -92,7 +92,7 @@ public class LocalStorage
 		}
 	}
 
-	public static void SaveInt(MyEnums.LocalStorageKey key, int value, bool encrypted)
+	public static void SaveInt(MyEnums.LocalStorageKey key, int value, bool encrypted = false)
 	{
 		if (encrypted)
 		{

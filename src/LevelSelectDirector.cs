@@ -1,0 +1,42 @@
+using System.Collections;
+using UnityEngine;
+
+public class LevelSelectDirector : MonoBehaviour
+{
+	public GameObject levelSelectPanel;
+	public RateUsDialog rateUsDialog;
+	public FollowUsDialog followUsDialog;
+
+	private IEnumerator Start()
+	{
+		// At most one prompt, rate-us first; otherwise the level select panel.
+		if (rateUsDialog.ShouldShow())
+		{
+			rateUsDialog.Show();
+		}
+		else if (followUsDialog.ShouldShow())
+		{
+			followUsDialog.Show();
+		}
+		else
+		{
+			ShowLevelSelectPanel();
+		}
+
+		NewAchievements.instance.CheckChapterAchievements();
+		yield return StartCoroutine(NewAchievements.instance.ShowChapterAchievementsCo());
+	}
+
+	public void ShowLevelSelectPanel()
+	{
+		levelSelectPanel.SetActive(true);
+		rateUsDialog.gameObject.SetActive(false);
+		followUsDialog.gameObject.SetActive(false);
+	}
+
+	public void LevelButtonClicked(int levelNum)
+	{
+		GameSceneDirector.LevelNum = levelNum;
+		Application.LoadLevel((int)MyEnums.Scene.Game);
+	}
+}

@@ -16,10 +16,10 @@ public static class LevelDefinitions
 		return new LevelDefinition(levelNum, null);
 	}
 
-	// Example: level 1 needs 200 for one star, 400 for two and 600 for three.
+	// A third of the level's kill score for each star: level 1 needs 133, 266 and 400.
 	public static int GetScoreForStars(int stars, int level)
 	{
-		return stars * 50 * (level + 3);
+		return stars * 100 * (level + 3) / 3;
 	}
 }
 

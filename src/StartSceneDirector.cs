@@ -132,11 +132,11 @@ public class StartSceneDirector : MonoBehaviour {
         }
         else if(ev == MyEnums.OnlineStatusEvent.Faulted || ev == MyEnums.OnlineStatusEvent.LoggedOut){
             isStartClicked = false; 
+            ShowPanel(titleScreen);
             SetUIActive(true);
             UILabel startButtonLabel = startButton.GetComponentInChildren<UILabel>();
             startButtonLabel.text = "Error";
             PlaylistController.InstanceByName("PlaylistController").FadeToVolume(1f, 0.5f);
-            ShowPanel(titleScreen);
             BugAnimations bug = playBug.GetComponentInChildren<BugAnimations>();
             if(bug != null){ bug.Resurrect(); }
         }

@@ -32,7 +32,7 @@ public class ComboMeter : MonoBehaviour
         if ( Application.isEditor && debugValue > -1 )
         {
             currentValue = debugValue;
-            meterBar.value = debugValue / maxValue;
+            meterBar.value = 1f * debugValue / maxValue;
             RefreshUI();
         }
         else

@@ -60,6 +60,7 @@ public static class Program
 		EngineHost.Step(2);
 		PlayerGameData.instance.ClearAll(false);
 		Print("Levels scene; saved progress: unlocked level " + PlayerGameData.instance.GetLevelDataList().GetUnlockedLevel() + ", " + Stars(1) + ", play counts to upload " + LocalStorage.GetInt(MyEnums.LocalStorageKey.PlayCountsToUpload));
+		Print("Analytics events kept by the backend: " + string.Join(", ", Parse.ParseBackend.Events.ConvertAll(e => e.Name)));
 		// The engine writes the prefs when the player quits.
 		PlayerPrefs.Save();
 		return 0;

@@ -1,5 +1,5 @@
 // Stand-in for the Facebook Unity SDK: FB, FBResult and the Facebook delegates as the game's scripts
-// call them. Each call answers at once, from the account, friends and scores set in FacebookStandIn.
+// call them. Each call but Init answers at once, from the account, friends and scores set in FacebookStandIn.
 using System.Collections.Generic;
 using Facebook;
 using UnityEngine;
@@ -37,15 +37,19 @@ public static class FB
 	public static string AccessToken { get; internal set; } = "";
 	public static string AppId { get { return "400000000000001"; } }
 
-	// A session kept on this device from an earlier start comes back here.
+	// The SDK answers a moment later, as it loads on a device; a session kept on this device from
+	// an earlier start comes back then.
 	public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity = null)
 	{
-		IsInitialized = true;
-		FacebookStandIn.RestoreSession();
-		if (onInitComplete != null)
+		EngineHost.After(0.5f, () =>
 		{
-			onInitComplete();
-		}
+			IsInitialized = true;
+			FacebookStandIn.RestoreSession();
+			if (onInitComplete != null)
+			{
+				onInitComplete();
+			}
+		});
 	}
 
 	public static void Login(string scope, FacebookDelegate callback)

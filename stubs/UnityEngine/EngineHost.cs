@@ -20,6 +20,7 @@ namespace UnityEngine
 		static Dictionary<int, KeyValuePair<string, Action>> scenes = new Dictionary<int, KeyValuePair<string, Action>>();
 		static List<KeyValuePair<int, bool>> loads = new List<KeyValuePair<int, bool>>();
 		static Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+		static List<KeyValuePair<double, Action>> timers = new List<KeyValuePair<double, Action>>();
 		static int building;
 
 		public static void RegisterScene(int index, string name, Action build)
@@ -58,6 +59,12 @@ namespace UnityEngine
 				if (go.transform.parent == null)
 					Activated(go);
 			}
+		}
+
+		// Runs the action once the seconds have passed, as a service that answers later does.
+		internal static void After(float seconds, Action action)
+		{
+			timers.Add(new KeyValuePair<double, Action>(now + seconds, action));
 		}
 
 		internal static void QueueLoad(int index, bool additive)
@@ -114,6 +121,14 @@ namespace UnityEngine
 				if (co.waitFor != null ? co.waitFor.done : frameCount > co.waitFrame && now >= co.waitUntil - 1e-6)
 					Advance(co);
 			}
+			foreach (KeyValuePair<double, Action> timer in timers.ToArray())
+			{
+				if (now >= timer.Key - 1e-6)
+				{
+					timers.Remove(timer);
+					timer.Value();
+				}
+			}
 			foreach (Coroutine co in running.ToArray())
 			{
 				if (co.waitEndOfFrame && !co.done)
@@ -168,6 +183,7 @@ namespace UnityEngine
 			running.Clear();
 			scenes.Clear();
 			loads.Clear();
+			timers.Clear();
 			building = 0;
 			PlayerPrefs.Use(null);
 			now = 0;

@@ -84,7 +84,7 @@ public class FsmActionTests : GameTest
 		Assert.Equal("Log In", fsm.ActiveStateName);
 		Assert.False(loggedIn.Value);
 
-		EngineHost.Run(1f);
+		EngineHost.Run(1.5f);
 		Assert.Equal("Logged Out", fsm.ActiveStateName);
 		Assert.Equal(new[] { "1001", "Sam Tester", "Sam Tester", "1001" }, new[] { id.Value, name.Value, bothName.Value, bothId.Value });
 		Assert.NotEmpty(token.Value);
@@ -109,7 +109,7 @@ public class FsmActionTests : GameTest
 		fsm.AddTransition("Cancelled", "Retry", "Relogin");
 		fsm.AddTransition("Relogin", "Ok", "In");
 		fsm.AddTransition("Relogin", "Failed", "Failed");
-		EngineHost.Run(1f);
+		EngineHost.Run(1.5f);
 		Assert.Equal("Cancelled", fsm.ActiveStateName);
 
 		FacebookStandIn.CancelNextLogin = cancelRelogin;
@@ -216,6 +216,7 @@ public class FsmActionTests : GameTest
 	{
 		FacebookStandIn.SetAccount("1001", "Sam Tester", "Sam", true);
 		FB.Init(null);
+		EngineHost.Run(0.5f);
 	}
 
 	private static Fsm NewFsm(GameObject owner = null)

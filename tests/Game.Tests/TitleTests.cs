@@ -28,6 +28,8 @@ public class TitleTests : GameTest
 		Assert.True(Scenes.RunUntil(() => Application.loadedLevel == (int)MyEnums.Scene.Levels, 10f));
 		Assert.Equal("Logged Out", FacebookFSM.instance.GetComponent<PlayMakerFSM>().Fsm.ActiveStateName);
 		Assert.False(OnlineServicesManager.IsLoggedIn());
+		Assert.Equal(1, ParseBackend.Events.Count(e => e.Name == "AppOpened"));
+		Assert.Equal(1, Clicks("Start"));
 	}
 
 	[Theory]

@@ -78,7 +78,7 @@ public class GameFlowTests : GameTest
 	}
 
 	[Fact]
-	public void LevelButton_StartsLevelWithItsVirusesRunDataAndPlayLevelTracked()
+	public void LevelButtonStartsLevelWithItsVirusesRunDataAndPlayLevelTracked()
 	{
 		Load(MyEnums.Scene.Levels);
 		Find<LevelSelectDirector>().LevelButtonClicked(3);
@@ -95,7 +95,7 @@ public class GameFlowTests : GameTest
 	}
 
 	[Fact]
-	public void TaggedLevelDefinitionInScene_TakesPrecedenceOverLevelNum()
+	public void TaggedLevelDefinitionInSceneTakesPrecedenceOverLevelNum()
 	{
 		GameSceneDirector.LevelNum = 2;
 		EngineHost.LoadScene((int)MyEnums.Scene.Game);
@@ -111,7 +111,7 @@ public class GameFlowTests : GameTest
 	[Theory]
 	[InlineData("Training 1", "Training 1")]
 	[InlineData(null, "Level: 0")]
-	public void LevelZero_ShowsTrainingNameAndIsNotCountedAsGame(string training, string label)
+	public void LevelZeroShowsTrainingNameAndIsNotCountedAsGame(string training, string label)
 	{
 		GameSceneDirector.TrainingLevel = training;
 		GameSceneDirector director = StartLevel(0);
@@ -121,7 +121,7 @@ public class GameFlowTests : GameTest
 	}
 
 	[Fact]
-	public void BoardCleared_CompletesLevelSavesStarsAndLogsGame()
+	public void BoardClearedCompletesLevelSavesStarsAndLogsGame()
 	{
 		StartLevel(1);
 		Kill(4);
@@ -135,7 +135,7 @@ public class GameFlowTests : GameTest
 	}
 
 	[Fact]
-	public void GameboardChangedWithVirusesLeft_KeepsPlaying()
+	public void GameboardChangedWithVirusesLeftKeepsPlaying()
 	{
 		StartLevel(1);
 		Kill(3);
@@ -144,7 +144,7 @@ public class GameFlowTests : GameTest
 	}
 
 	[Fact]
-	public void GameOver_ShowsReasonStopsPlayerAndLogsGameInSeconds()
+	public void GameOverShowsReasonStopsPlayerAndLogsGameInSeconds()
 	{
 		GameSceneDirector director = StartLevel(1);
 		System.Threading.Thread.Sleep(1100);
@@ -160,7 +160,7 @@ public class GameFlowTests : GameTest
 	}
 
 	[Fact]
-	public void GameOverWithoutReason_KeepsReasonHidden()
+	public void GameOverWithoutReasonKeepsReasonHidden()
 	{
 		GameSceneDirector director = StartLevel(1);
 		director.TriggerGameOver("");
@@ -169,7 +169,7 @@ public class GameFlowTests : GameTest
 	}
 
 	[Fact]
-	public void LevelConstraint_ShowsNormalTextCriticalPairOrNothing()
+	public void LevelConstraintShowsNormalTextCriticalPairOrNothing()
 	{
 		GameSceneDirector director = StartLevel(1);
 		director.SetLevelConstraint("Clear 4 viruses");
@@ -195,7 +195,7 @@ public class GameFlowTests : GameTest
 	}
 
 	[Fact]
-	public void LevelConstraint_NormalTextStopsPlayingWarning()
+	public void LevelConstraintNormalTextStopsPlayingWarning()
 	{
 		GameSceneDirector director = StartLevel(1);
 		director.SetLevelConstraint("2 pills left", true);
@@ -205,7 +205,7 @@ public class GameFlowTests : GameTest
 	}
 
 	[Fact]
-	public void PauseAndQuitButtons_SendFlowEventsAndTrackClicks()
+	public void PauseAndQuitButtonsSendFlowEventsAndTrackClicks()
 	{
 		GameSceneDirector director = StartLevel(1);
 		director.TogglePause();
@@ -226,7 +226,7 @@ public class GameFlowTests : GameTest
 	}
 
 	[Fact]
-	public void VolumeSliders_SetMusicFxAndSquaredCritterVolumes()
+	public void VolumeSlidersSetMusicFxAndSquaredCritterVolumes()
 	{
 		GameSceneDirector director = StartLevel(1);
 		director.musicSlider.value = 0.3f;
@@ -238,7 +238,7 @@ public class GameFlowTests : GameTest
 	}
 
 	[Fact]
-	public void TogglePause_ShowsCurrentVolumesWithCritterAsSquareRoot()
+	public void TogglePauseShowsCurrentVolumesWithCritterAsSquareRoot()
 	{
 		GameSceneDirector director = StartLevel(1);
 		MasterAudio.PlaylistMasterVolume = 0.4f;
@@ -250,7 +250,7 @@ public class GameFlowTests : GameTest
 	}
 
 	[Fact]
-	public void StartPlaylist_ChangesPlaylistSetsShuffleAndFadesInFromSilence()
+	public void StartPlaylistChangesPlaylistSetsShuffleAndFadesInFromSilence()
 	{
 		GameSceneDirector director = StartLevel(1);
 		PlaylistController playlist = PlaylistController.InstanceByName("PlaylistController");
@@ -265,7 +265,7 @@ public class GameFlowTests : GameTest
 	}
 
 	[Fact]
-	public void AfterScore_GivesTrophyAndRaisesPlayCountOnce()
+	public void AfterScoreGivesTrophyAndRaisesPlayCountOnce()
 	{
 		GameSceneDirector director = StartLevel(1);
 		Kill(4);
@@ -281,7 +281,7 @@ public class GameFlowTests : GameTest
 	[InlineData(3, true, 0)]
 	[InlineData(3, false, 1)]
 	[InlineData(4, true, 1)]
-	public void AfterScore_RaisesPlayCountOnlyPastThreeKillsOrNewTrophy(int kills, bool trophiesOwned, int playCount)
+	public void AfterScoreRaisesPlayCountOnlyPastThreeKillsOrNewTrophy(int kills, bool trophiesOwned, int playCount)
 	{
 		if (trophiesOwned)
 		{
@@ -300,7 +300,7 @@ public class GameFlowTests : GameTest
 	}
 
 	[Fact]
-	public void AfterScoreInTraining_GivesNoTrophyNorPlayCount()
+	public void AfterScoreInTrainingGivesNoTrophyNorPlayCount()
 	{
 		GameSceneDirector.IsTraining = true;
 		GameSceneDirector.TrainingLevel = "Training 1";

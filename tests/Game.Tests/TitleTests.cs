@@ -18,7 +18,7 @@ public class TitleTests : GameTest
 	}
 
 	[Fact]
-	public void StartOffline_ShowsConnectingLoadsGlobalSceneLogsOutAndOpensLevels()
+	public void StartOfflineShowsConnectingLoadsGlobalSceneLogsOutAndOpensLevels()
 	{
 		Load(MyEnums.Scene.Title);
 		StartSceneDirector director = Find<StartSceneDirector>();
@@ -35,7 +35,7 @@ public class TitleTests : GameTest
 	[Theory]
 	[InlineData(false)]
 	[InlineData(true)]
-	public void StartWithFailedLogin_ReturnsToTitleWithErrorLabel(bool webPlayer)
+	public void StartWithFailedLoginReturnsToTitleWithErrorLabel(bool webPlayer)
 	{
 		if (webPlayer)
 		{
@@ -63,7 +63,7 @@ public class TitleTests : GameTest
 	}
 
 	[Fact]
-	public void StartClickedTwice_StartsOnce()
+	public void StartClickedTwiceStartsOnce()
 	{
 		Load(MyEnums.Scene.Title);
 		StartSceneDirector director = Find<StartSceneDirector>();
@@ -74,7 +74,7 @@ public class TitleTests : GameTest
 	}
 
 	[Fact]
-	public void StartWithServicesLoaded_OpensLevelsWithoutReloadingThem()
+	public void StartWithServicesLoadedOpensLevelsWithoutReloadingThem()
 	{
 		Load(MyEnums.Scene.Title);
 		Find<StartSceneDirector>().StartClicked();
@@ -88,7 +88,7 @@ public class TitleTests : GameTest
 	}
 
 	[Fact]
-	public void About_ShowsPanelAfterDelayAndCloseReturnsToTitle()
+	public void AboutShowsPanelAfterDelayAndCloseReturnsToTitle()
 	{
 		Load(MyEnums.Scene.Title);
 		StartSceneDirector director = Find<StartSceneDirector>();
@@ -109,7 +109,7 @@ public class TitleTests : GameTest
 	}
 
 	[Fact]
-	public void FollowButtons_OpenAppThenWebAddressOnlyWhenAppDidNotTakeOver()
+	public void FollowButtonsOpenAppThenWebAddressOnlyWhenAppDidNotTakeOver()
 	{
 		Load(MyEnums.Scene.Title);
 		StartSceneDirector director = Find<StartSceneDirector>();
@@ -129,7 +129,7 @@ public class TitleTests : GameTest
 	}
 
 	[Fact]
-	public void FollowLink_IgnoresRepeatTapAndForgetsTakeoverAfterIt()
+	public void FollowLinkIgnoresRepeatTapAndForgetsTakeoverAfterIt()
 	{
 		Load(MyEnums.Scene.Title);
 		StartSceneDirector director = Find<StartSceneDirector>();
@@ -146,7 +146,7 @@ public class TitleTests : GameTest
 	}
 
 	[Fact]
-	public void FollowUsDialog_OpensBothPagesThenShowsLevelPanel()
+	public void FollowUsDialogOpensBothPagesThenShowsLevelPanel()
 	{
 		PlayerGameData.instance.GameCount = 4;
 		LocalStorage.SaveLong(MyEnums.LocalStorageKey.RateUsCount, 1);
@@ -169,7 +169,7 @@ public class TitleTests : GameTest
 	}
 
 	[Fact]
-	public void OffHostWebPlayer_DisablesTitleInputAndShowsPiracyDialog()
+	public void OffHostWebPlayerDisablesTitleInputAndShowsPiracyDialog()
 	{
 		Application.isWebPlayer = true;
 		Application.absoluteURL = "http://games.pirate.example/virus";
@@ -184,7 +184,7 @@ public class TitleTests : GameTest
 	[InlineData(true, false, "HTTP://GameStudio.example/virus")]
 	[InlineData(true, true, "http://games.pirate.example/virus")]
 	[InlineData(false, false, "")]
-	public void PiracyCheck_PassesOfficialHostDebugBuildAndNonWeb(bool webPlayer, bool debugBuild, string url)
+	public void PiracyCheckPassesOfficialHostDebugBuildAndNonWeb(bool webPlayer, bool debugBuild, string url)
 	{
 		Application.isWebPlayer = webPlayer;
 		Debug.isDebugBuild = debugBuild;
@@ -198,7 +198,7 @@ public class TitleTests : GameTest
 	[Theory]
 	[InlineData(true)]
 	[InlineData(false)]
-	public void EditorDebugStart_ClearsPrefsAndCompletesLevelsBeforeSkipLevelOnlyInEditor(bool editor)
+	public void EditorDebugStartClearsPrefsAndCompletesLevelsBeforeSkipLevelOnlyInEditor(bool editor)
 	{
 		PlayerPrefs.SetString("Earlier", "kept");
 		Application.isEditor = editor;

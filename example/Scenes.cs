@@ -184,8 +184,7 @@ public static class Scenes
 		fsm.AddState("Level Completed", Coroutine("AfterLevelCompletionSequence"));
 		fsm.AddState("Game Over", Call(director.GameOver));
 		fsm.AddState("Score", Coroutine("AfterScoreSequence"));
-		// Trophies given after the score are saved with the game's other data.
-		fsm.AddState("Level End", Call(() => PlayerGameData.instance.GetTrophyCollection().SaveToDisk(true)));
+		fsm.AddState("Level End");
 		fsm.AddState("Leave", Call(() => Application.LoadLevel((int)MyEnums.Scene.Levels)));
 		fsm.AddTransition("Fade In", "Go", "Go");
 		fsm.AddTransition("Go", "Spawn", "Playing");

@@ -24,6 +24,8 @@ public class LevelSelectDirector : MonoBehaviour
 		}
 
 		NewAchievements.instance.CheckChapterAchievements();
+		// Saves the chapter trophy with those given after the last game's score.
+		PlayerGameData.instance.GetTrophyCollection().SaveToDisk(true);
 		yield return StartCoroutine(NewAchievements.instance.ShowChapterAchievementsCo());
 	}
 

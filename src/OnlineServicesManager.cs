@@ -320,13 +320,15 @@ public class OnlineServicesManager : MonoBehaviour
 		if (isParseInitialized)
 		{
 			ParseConfig config = ParseConfig.CurrentConfig;
+			// The default stays when the config lacks the group's key.
+			int configFrequency;
 			if (testGroup == 1)
 			{
-				config.TryGetValue("TestGroupAFrequency", out adFrequency);
+				if (config.TryGetValue("TestGroupAFrequency", out configFrequency)) adFrequency = configFrequency;
 			}
 			else
 			{
-				config.TryGetValue("TestGroupBFrequency", out adFrequency);
+				if (config.TryGetValue("TestGroupBFrequency", out configFrequency)) adFrequency = configFrequency;
 			}
 
 			DebugUtils.Log("TestGroup={0}, Ad Freq={1}", testGroup, adFrequency);
@@ -417,10 +419,10 @@ public class OnlineServicesManager : MonoBehaviour
 
 	void OnApplicationPause(bool pauseStatus)
 	{
-		if (pauseStatus)
+		if (pauseStatus && isOpeningLink)
 		{
-			// Only pausing is recorded; resuming leaves the flag for the link coroutines to
-			// consume.
+			// Only a pause while a link is opening is recorded; resuming leaves the flag for the
+			// link coroutines to consume.
 			leftApp = true;
 		}
 	}

@@ -52,6 +52,14 @@ public class FsmActionTests : GameTest
 		EngineHost.Run(0.5f);
 		Assert.False(banner.activeSelf);
 		Assert.Equal("Done", fsm.ActiveStateName);
+
+		// A toggle flips the object itself: the shown panel hides, then the hidden child shows.
+		NewFsm(panel).AddState("Toggle", new SetChildVisibility { toggle = true });
+		EngineHost.Step();
+		NewFsm(child).AddState("Toggle", new SetChildVisibility { toggle = true });
+		EngineHost.Step();
+		Assert.False(panelRenderer.enabled);
+		Assert.True(childRenderer.enabled);
 	}
 
 	[Fact]
@@ -61,9 +69,10 @@ public class FsmActionTests : GameTest
 		var loggedIn = new FsmBool { Value = true };
 		FsmString id = new FsmString(), name = new FsmString(), bothName = new FsmString(), bothId = new FsmString(), token = new FsmString();
 		var picture = new FsmTexture();
+		facebookLogginRequest login = LoginRequest();
 		Fsm fsm = NewFsm();
 		fsm.AddState("Check", new facebookIsLoggedIn { storeBool = loggedIn, isLogged = Ev("Yes"), isNotLogged = Ev("No") });
-		fsm.AddState("Log In", LoginRequest());
+		fsm.AddState("Log In", login);
 		fsm.AddState("Id", new facebookGetUserID { storeUserID = id, success = Ev("Ok"), failed = Ev("Failed") });
 		fsm.AddState("Name", new facebookGetUserName { storeUserName = name, success = Ev("Ok"), failed = Ev("Failed") });
 		fsm.AddState("Both", new facebookGetUsernameID
@@ -80,6 +89,7 @@ public class FsmActionTests : GameTest
 		fsm.AddTransition("Check", "No", "Log In");
 		Chain(fsm, "Ok", "Log In", "Id", "Name", "Both", "Picture", "Log Out");
 		fsm.AddTransition("Log Out", Fsm.FINISHED, "Logged Out");
+		fsm.AddTransition("Logged Out", "Again", "Log In");
 		EngineHost.Step();
 		Assert.Equal("Log In", fsm.ActiveStateName);
 		Assert.False(loggedIn.Value);
@@ -90,6 +100,12 @@ public class FsmActionTests : GameTest
 		Assert.NotEmpty(token.Value);
 		Assert.NotNull(picture.Value);
 		Assert.False(FB.IsLoggedIn);
+
+		// Every login asks for the same permissions, without the trailing comma.
+		fsm.Event("Again");
+		EngineHost.Run(1.5f);
+		Assert.Equal("Logged Out", fsm.ActiveStateName);
+		Assert.Equal("public_profile", login.askFor);
 	}
 
 	[Theory]
@@ -169,6 +185,7 @@ public class FsmActionTests : GameTest
 	{
 		SignedInOnDevice();
 		FacebookStandIn.AddFriend("2002", "Pat Friend");
+		FacebookStandIn.AddFriend("2003", "Kim Friend");
 		var shot = new FsmTexture();
 		var invited = new FsmInt();
 		Fsm fsm = NewFsm();
@@ -178,38 +195,58 @@ public class FsmActionTests : GameTest
 		fsm.AddState("Invite", new facebookInviteFriend
 		{
 			sendTo = showUp.theOptions.AppNonUser,
+			maxSelection = 2,
 			invitationsHaveSent = invited,
 			success = Ev("Ok"),
 			failed = Ev("Failed"),
 			cancelled = Ev("Cancelled")
 		});
-		Chain(fsm, "Ok", "Shot", "Wall", "Feed", "Invite");
+		fsm.AddState("Sent");
+		fsm.AddState("Invite Cancelled");
+		Chain(fsm, "Ok", "Shot", "Wall", "Feed", "Invite", "Sent");
+		fsm.AddTransition("Invite", "Cancelled", "Invite Cancelled");
 		EngineHost.Step(3);
+		Assert.Equal("Sent", fsm.ActiveStateName);
 		Assert.Equal(2, FacebookStandIn.Photos.Count);
 		Assert.NotNull(shot.Value);
 		FacebookStandIn.Dialog feed = FacebookStandIn.Feeds.Single();
 		Assert.Equal("Level 3 cleared", feed.Request["caption"]);
 		Assert.EndsWith("challenge_brag=1001", (string)feed.Request["link"]);
 		Assert.Equal(new List<object> { "app_non_users" }, FacebookStandIn.AppRequests.Single().Request["filters"]);
-		Assert.Equal(1, invited.Value);
+		Assert.Equal(2, invited.Value);
 	}
 
 	[Fact]
-	public void NoAppScoresFailAndACancelledFeedIsReported()
+	public void NoScoresFailAndCancelledDialogsAreReported()
 	{
 		SignedInOnDevice();
 		FacebookStandIn.CancelNextDialog = true;
 		GameObject owner = new GameObject("Scores");
 		owner.AddComponent<PlayMakerHashTableProxy>();
 		Fsm fsm = NewFsm(owner);
+		fsm.AddState("Own", new facebookGetScore { storeScore = new FsmInt(), success = Ev("Ok"), failed = Ev("Failed") });
 		fsm.AddState("Scores", new facebookGetMultiScore_IdToHashTable { success = Ev("Ok"), failed = Ev("Failed") });
 		fsm.AddState("Feed", new facebookPostToTimeLine { success = Ev("Ok"), failed = Ev("Failed"), cancelled = Ev("Cancelled") });
 		fsm.AddState("Cancelled");
-		fsm.AddTransition("Scores", "Failed", "Feed");
+		fsm.AddState("Invite", new facebookInviteFriend
+		{
+			invitationsHaveSent = new FsmInt(),
+			success = Ev("Ok"),
+			failed = Ev("Failed"),
+			cancelled = Ev("Cancelled")
+		});
+		fsm.AddState("Invite Cancelled");
+		Chain(fsm, "Failed", "Own", "Scores", "Feed");
 		fsm.AddTransition("Feed", "Cancelled", "Cancelled");
+		fsm.AddTransition("Cancelled", "Invite", "Invite");
+		fsm.AddTransition("Invite", "Cancelled", "Invite Cancelled");
 		EngineHost.Step();
 		Assert.Equal("Cancelled", fsm.ActiveStateName);
 		Assert.Single(FacebookStandIn.Feeds);
+
+		FacebookStandIn.CancelNextDialog = true;
+		fsm.Event("Invite");
+		Assert.Equal("Invite Cancelled", fsm.ActiveStateName);
 	}
 
 	private static void SignedInOnDevice()

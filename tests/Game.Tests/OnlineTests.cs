@@ -111,10 +111,15 @@ public class OnlineTests : GameTest
 		Assert.Equal(new HashSet<int> { 1, 2 }, drawn);
 	}
 
-	[Fact]
-	public void AdFrequencyIsReadFromTheConfig()
+	[Theory]
+	[InlineData(true, "Ad Freq=6")]
+	[InlineData(false, "Ad Freq=4")]
+	public void AdFrequencyIsReadFromTheConfigOrKeepsItsDefault(bool inConfig, string logged)
 	{
-		ParseBackend.Config["TestGroupAFrequency"] = 6;
+		if (inConfig)
+		{
+			ParseBackend.Config["TestGroupAFrequency"] = 6;
+		}
 		LoadOnlineServices();
 		TextWriter console = Console.Out;
 		var log = new StringWriter();
@@ -127,7 +132,7 @@ public class OnlineTests : GameTest
 		{
 			Console.SetOut(console);
 		}
-		Assert.Contains("Ad Freq=6", log.ToString());
+		Assert.Contains(logged, log.ToString());
 	}
 
 	[Fact]

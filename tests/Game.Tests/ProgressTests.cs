@@ -27,6 +27,9 @@ public class ProgressTests : GameTest
 		StartLevel(1);
 		EndGameAfterKills("RRR");
 		Assert.True(Scenes.RunUntil(() => GameFlow.ActiveStateName == "Level End", 5f));
+		GameSceneDirector.instance.GetComponent<PlayMakerFSM>().SendEvent("Continue");
+		Assert.True(Scenes.RunUntil(() => Application.loadedLevel == (int)Scene.Levels, 5f));
+		EngineHost.Step();
 		StartLevel(1);
 		EndGameAfterKills("RRR");
 		Assert.True(Scenes.RunUntil(() => GameFlow.ActiveStateName == "Level End", 5f));
@@ -74,6 +77,7 @@ public class ProgressTests : GameTest
 		EngineHost.Run(3.5f);
 		Assert.False(banner.panel.activeSelf);
 		Assert.Equal(earned ? "New Trophy\nChapter Stars" : null, banner.effectManager.Text);
+		Assert.Equal(earned, TrophyCollection.GetFromDisk().HasTrophy(ChapterStars));
 	}
 
 	[Fact]

@@ -113,6 +113,9 @@ public class TitleTests : GameTest
 	{
 		Load(MyEnums.Scene.Title);
 		StartSceneDirector director = Find<StartSceneDirector>();
+		// A pause while no link is opening is not an app taking over.
+		EngineHost.PauseApplication(true);
+		EngineHost.PauseApplication(false);
 		director.FollowTwitterClick();
 		Assert.Equal(new[] { "twitter:///user?screen_name=ExampleStudio" }, Application.openedURLs);
 		EngineHost.Run(1.3f);

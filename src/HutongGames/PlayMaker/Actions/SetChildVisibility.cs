@@ -56,7 +56,7 @@ namespace HutongGames.PlayMaker.Actions
 
 		
 			// GetComponentsInChildren includes the object's own Renderer, so with recursive set
-			// the parent gets the same value a second time.
+			// the parent gets the same value a second time; a toggle skips it there.
 			var allChildrenRenderer = go.GetComponentsInChildren<Renderer>();
 			var shouldChangeParent = go.GetComponent<Renderer>() != null;
 
@@ -94,7 +94,7 @@ namespace HutongGames.PlayMaker.Actions
 			}
 			if (recursive) {
 				foreach (Renderer rend in allChildrenRenderer) {
-					rend.enabled = visible.Value;
+					if (rend.gameObject != go) rend.enabled = visible.Value;
 				}
 			}
 		}

@@ -45,7 +45,11 @@ public class facebookGetScore : FsmStateAction{
 		var dict = Json.Deserialize(result.Text) as Dictionary<string, object>;
 		List <object> _myScoreList = new List<object> ();
 		_myScoreList = (List<object>)dict["data"];
-		// Takes the first entry; an empty data list throws here instead of sending failed.
+		// A player who has set no score yet gets an empty data list.
+		if(_myScoreList.Count == 0) {
+			Fsm.Event(failed);
+			return;
+		}
 		Dictionary<string, object> entry = (Dictionary<string, object>) _myScoreList[0];
 		// Parsed through its text form; a fractional score such as "12.0" makes int.Parse throw.
 		storeScore.Value = int.Parse(entry["score"].ToString());

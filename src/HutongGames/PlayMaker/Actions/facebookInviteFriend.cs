@@ -121,8 +121,8 @@ public class facebookInviteFriend : FsmStateAction{
 		
 	}
 	/// <summary>
-	/// Several events may fire in one callback; an error is followed by cancelled, and then by
-	/// success or cancelled from the parsed recipients.
+	/// An error sends failed alone; otherwise success when the answer names recipients, and
+	/// cancelled when it names none.
 	/// </summary>
 	private void Callback(FBResult result) {
 		if (!string.IsNullOrEmpty(result.Error))
@@ -131,30 +131,16 @@ public class facebookInviteFriend : FsmStateAction{
 			if(failed != null){
 				Fsm.Event(failed);
 			}
+			return;
 		}
 
-		try
-		{
-			if(cancelled != null)
-			{
-				Fsm.Event(cancelled);
-			}
-			else
-			{
-				Finish();
-			}
-		}
-		catch (Exception e)
-		{
-			Debug.Log(e.Message);
-		}
-		
-		// The response must be a JSON object with a "to" list; a cancelled or error body without
-		// it throws on the cast.
+		// A cancelled dialog answers without a "to" list, which counts as no recipients.
 		if(result != null)
 		{
 			var responseObject = Json.Deserialize(result.Text) as Dictionary<string, object>;
-			IEnumerable<object> recipients = (IEnumerable<object>)responseObject["to"];
+			object to = null;
+			if(responseObject != null) responseObject.TryGetValue("to", out to);
+			IEnumerable<object> recipients = to as IEnumerable<object> ?? new List<object>();
 			invitationsHaveSent.Value = recipients.Count();
 
 			// ApiQuery is always empty here, so this check never blocks success.

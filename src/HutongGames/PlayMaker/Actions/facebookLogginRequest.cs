@@ -27,9 +27,8 @@ public class facebookLogginRequest : FsmStateAction
 	
 	public override void OnEnter()
 	{
-		// Removes the final character of any value longer than 2 characters, which suits a list
-		// typed with a trailing comma.
-		if(askFor.Length>2){
+		// Removes the trailing comma of a list typed with one.
+		if(askFor.EndsWith(",")){
 			askFor = askFor.Substring(0,askFor.Length-1);
 		}
 		// An empty value defaults to the basic profile permission.

@@ -15,7 +15,7 @@ public class FullScreen : MonoBehaviour {
     
     public void ShowIcon(){
         if(Application.isWebPlayer){
-            UpdateIcon();
+            UpdateIcon(Screen.fullScreen);
             this.gameObject.SetActive(true);
         }
         else{
@@ -24,8 +24,10 @@ public class FullScreen : MonoBehaviour {
     }
     
     public void ToggleFullScreen(){
-        Screen.fullScreen = !Screen.fullScreen;
-        UpdateIcon();
+        // The switch applies only at the end of the frame, so the icon follows the new value.
+        bool isFullScreen = !Screen.fullScreen;
+        Screen.fullScreen = isFullScreen;
+        UpdateIcon(isFullScreen);
         
         AnalyticsManager.instance.Clicked(MyEnums.Scene.Game, MyEnums.TrackedButton.FullScreen);
     }
@@ -33,8 +35,8 @@ public class FullScreen : MonoBehaviour {
     /// <summary>
     /// The sprite shows the action a click will take, so it must be refreshed after every toggle.
     /// </summary>
-    void UpdateIcon(){
-        if(Screen.fullScreen){
+    void UpdateIcon(bool isFullScreen){
+        if(isFullScreen){
             sprite.spriteName = "Fullscreen Off Icon";
             fullScreenIcon = false;
             fullScreenOffIcon = true;

@@ -395,6 +395,8 @@ public class ParseHelper
         // pointers and the objects they point to are stored together.
         Task saveTask = ParseObject.SaveAllAsync(new ParseObject[] { user, remoteTrophyCollection, remoteLeaderboardEntry, remoteLevelData }); //user exists and is not null at this point
         while (!saveTask.IsCompleted){yield return null;}
+        // A failed save keeps the pending counts, so the next merge sends them again.
+        if(LogTaskError(saveTask, "MergeCloudData: Saving all merged data is {0}")){yield break;}
                 
         //Clear up playcount sent to server
         LocalStorage.SaveInt(MyEnums.LocalStorageKey.PlayCountsToUpload, 0); 

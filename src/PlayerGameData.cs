@@ -91,9 +91,9 @@ public class PlayerGameData
         myLeaderboardEntry.SetMax(MyEnums.LeaderboardData.LevelCompleted, (int)currentLevelData.level);
 
         // Trophy count is overwritten, not maxed, so it always reflects the collection loaded when
-        // this game started.
-        myLeaderboardEntry.Set(MyEnums.LeaderboardData.TrophyCount, trophyCollection.GetTrophyCount());
-        trophyCollection.SaveToDisk(false);
+        // this game started, or again from disk after a ClearAll during the game.
+        myLeaderboardEntry.Set(MyEnums.LeaderboardData.TrophyCount, GetTrophyCollection().GetTrophyCount());
+        GetTrophyCollection().SaveToDisk(false);
         // Uses the field directly, so GetLevelDataList must have been called first; StartNewGame
         // does this.
         levelDataList.SaveToDisk(false);

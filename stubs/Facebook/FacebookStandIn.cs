@@ -20,7 +20,8 @@ namespace Facebook
 
 		public static bool CancelNextLogin;
 		public static bool CancelNextDialog;
-		// The token check that the Parse backend makes fails, as for an expired or foreign token.
+		// The token checks that the Parse backend and the Graph make fail, as for an expired or
+		// foreign token.
 		public static bool RefuseToken;
 
 		public static readonly Dictionary<string, long> Scores = new Dictionary<string, long>();
@@ -118,7 +119,7 @@ namespace Facebook
 
 		internal static FBResult AnswerApi(string query, HttpMethod method, Dictionary<string, string> form, object posted)
 		{
-			if (!FB.IsLoggedIn)
+			if (!FB.IsLoggedIn || RefuseToken)
 			{
 				return Fail("An active access token must be used to query information about the current user.");
 			}

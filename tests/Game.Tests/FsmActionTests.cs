@@ -60,6 +60,18 @@ public class FsmActionTests : GameTest
 		EngineHost.Step();
 		Assert.False(panelRenderer.enabled);
 		Assert.True(childRenderer.enabled);
+
+		// An enabled renderer that no camera draws is restored enabled on exit, and a toggle hides it.
+		GameObject offScreen = new GameObject("Off Screen");
+		Renderer offScreenRenderer = offScreen.AddComponent<SpriteRenderer>();
+		offScreen.SetActive(false);
+		Fsm visibility = NewFsm();
+		visibility.AddState("Show", new SetChildVisibility { gameObject = Target(offScreen), visible = true });
+		visibility.AddState("Toggle", new SetChildVisibility { gameObject = Target(offScreen), toggle = true, resetOnExit = false });
+		visibility.AddTransition("Show", "Next", "Toggle");
+		EngineHost.Step();
+		visibility.Event("Next");
+		Assert.False(offScreenRenderer.enabled);
 	}
 
 	[Fact]
@@ -178,6 +190,32 @@ public class FsmActionTests : GameTest
 		Assert.Equal(1250, FacebookStandIn.Scores["1001"]);
 		Assert.Equal(1250, score.Value);
 		Assert.Equal(new object[] { "1250", "900", "2002" }, new[] { table["1001"], table["2002"], table["Pat"] });
+
+		// Running again on the same table replaces its entries.
+		FacebookStandIn.SetAppScore("2002", "Pat Friend", 950);
+		fsm.AddTransition("Done", "Again", "Scores");
+		fsm.Event("Again");
+		Assert.Equal("Done", fsm.ActiveStateName);
+		Assert.Equal("950", table["2002"]);
+	}
+
+	[Fact]
+	public void GraphActionsSendFailedWhenTheSessionExpired()
+	{
+		SignedInOnDevice();
+		FacebookStandIn.RefuseToken = true;
+		GameObject owner = new GameObject("Scores");
+		owner.AddComponent<PlayMakerHashTableProxy>();
+		Fsm fsm = NewFsm(owner);
+		fsm.AddState("Id", new facebookGetUserID { success = Ev("Ok"), failed = Ev("Failed") });
+		fsm.AddState("Name", new facebookGetUserName { success = Ev("Ok"), failed = Ev("Failed") });
+		fsm.AddState("Both", new facebookGetUsernameID { success = Ev("Ok"), failed = Ev("Failed") });
+		fsm.AddState("Scores", new facebookGetMultiScore_IdToHashTable { success = Ev("Ok"), failed = Ev("Failed") });
+		fsm.AddState("Friends", new facebookGetMultiFriendsToHashTable { success = Ev("Ok"), failed = Ev("Failed") });
+		fsm.AddState("Done");
+		Chain(fsm, "Failed", "Id", "Name", "Both", "Scores", "Friends", "Done");
+		EngineHost.Step();
+		Assert.Equal("Done", fsm.ActiveStateName);
 	}
 
 	[Fact]
@@ -214,6 +252,19 @@ public class FsmActionTests : GameTest
 		Assert.EndsWith("challenge_brag=1001", (string)feed.Request["link"]);
 		Assert.Equal(new List<object> { "app_non_users" }, FacebookStandIn.AppRequests.Single().Request["filters"]);
 		Assert.Equal(2, invited.Value);
+
+		// Without events the wall post finishes; logged out, a new screenshot waits.
+		Fsm wall = NewFsm();
+		wall.AddState("Wall", new facebookPostTextureToWall { inputTexture = shot });
+		wall.AddState("Posted");
+		wall.AddTransition("Wall", Fsm.FINISHED, "Posted");
+		EngineHost.Step();
+		Assert.Equal("Posted", wall.ActiveStateName);
+		FB.Logout();
+		fsm.AddTransition("Sent", "Again", "Shot");
+		fsm.Event("Again");
+		EngineHost.Step(3);
+		Assert.Equal("Shot", fsm.ActiveStateName);
 	}
 
 	[Fact]

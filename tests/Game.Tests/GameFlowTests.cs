@@ -135,6 +135,16 @@ public class GameFlowTests : GameTest
 	}
 
 	[Fact]
+	public void LevelClearedAfterDataWasDroppedMidGameIsStillSaved()
+	{
+		StartLevel(1);
+		PlayerGameData.instance.ClearAll(false);
+		Kill(4);
+		Assert.True(RunToLevelEnd());
+		Assert.Equal(3, LevelDataList.GetFromDisk().GetLevelData(1, false).stars);
+	}
+
+	[Fact]
 	public void GameboardChangedWithVirusesLeftKeepsPlaying()
 	{
 		StartLevel(1);

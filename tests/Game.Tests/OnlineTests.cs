@@ -211,6 +211,18 @@ public class OnlineTests : GameTest
 	}
 
 	[Fact]
+	public void CloudSyncWhoseSaveFailsKeepsThePlayCountsToUpload()
+	{
+		SignIn();
+		LocalStorage.SaveInt(MyEnums.LocalStorageKey.PlayCountsToUpload, 2);
+		IEnumerator merge = ParseHelper.MergeCloudData(() => { });
+		merge.MoveNext();
+		ParseBackend.Objects["_User"].Clear();
+		Run(merge);
+		Assert.Equal(2, LocalStorage.GetInt(MyEnums.LocalStorageKey.PlayCountsToUpload));
+	}
+
+	[Fact]
 	public void FriendsLeaderboardsUseLocalNamesAndKeepScoredLevels()
 	{
 		FacebookStandIn.AddFriend("2002", "Pat Friend");

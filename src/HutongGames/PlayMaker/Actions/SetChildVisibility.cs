@@ -63,9 +63,9 @@ namespace HutongGames.PlayMaker.Actions
 			// The value saved here is the one OnExit restores, and it is read before any change is
 			// made.
 			if (shouldChangeParent) {
-				// isVisible reports whether a camera is drawing the object, not the enabled flag,
-				// so an enabled renderer that is off-screen is saved as false.
-				initialVisibility = go.renderer.isVisible;
+				// The enabled flag, not whether a camera draws it, so an enabled renderer that is
+				// off-screen is saved as true.
+				initialVisibility = go.renderer.enabled;
 			}else{
 				initialVisibility = false;
 			}
@@ -90,7 +90,7 @@ namespace HutongGames.PlayMaker.Actions
 			if (shouldChangeParent) {
 				// Toggling flips the parent only; children are still set from 'visible', not
 				// flipped.
-				go.renderer.enabled = !go.renderer.isVisible;
+				go.renderer.enabled = !go.renderer.enabled;
 			}
 			if (recursive) {
 				foreach (Renderer rend in allChildrenRenderer) {

@@ -30,12 +30,14 @@ public class facebookGetMultiFriendsToHashTable : FsmStateAction{
 
 	static List<object> friends= null;
 	private PlayMakerHashTableProxy theHasTable;
+	private bool retried;
 
 	/// <summary>
 	/// Sends one Graph request and waits for APICallback; no event fires until the response
 	/// arrives, and when not logged in it only warns and never finishes.
 	/// </summary>
 	public override void OnEnter(){
+		retried = false;
 		if(FB.IsLoggedIn){
 			theHasTable = Fsm.GetOwnerDefaultTarget (theOwner).GetComponent<PlayMakerHashTableProxy> ();
 			FB.API("/me?fields=id,first_name,friends.limit("+numberOfFriends.Value+").fields(first_name,id)", Facebook.HttpMethod.GET, APICallback);
@@ -51,9 +53,13 @@ public class facebookGetMultiFriendsToHashTable : FsmStateAction{
 		Util.Log("APICallback");
 		if (result.Error != null) {
 			Util.LogError(result.Error);
-			// On error the same request is sent again with the count fixed at 100 and no retry
-			// limit, so a persistent error keeps requesting.
-			FB.API("/me?fields=id,first_name,friends.limit(100).fields(first_name,id)",      Facebook.HttpMethod.GET, APICallback);
+			// On a first error the same request is sent once more; a second error sends failed.
+			if(retried){
+				Fsm.Event(failed);
+				return;
+			}
+			retried = true;
+			FB.API("/me?fields=id,first_name,friends.limit("+numberOfFriends.Value+").fields(first_name,id)",      Facebook.HttpMethod.GET, APICallback);
 			return;
 		}
 		
@@ -65,9 +71,9 @@ public class facebookGetMultiFriendsToHashTable : FsmStateAction{
 			Dictionary<string, string> friend = new Dictionary<string, string>();
 			friend["id"] = (string)entry["id"];
 			friend["first_name"] = (string)entry["first_name"];
-			// Keys are first names, so two friends sharing a first name make Hashtable.Add throw
-			// on the second.
-			theHasTable.hashTable.Add(friend["first_name"] , friend["id"] );
+			// Keys are first names, so of two friends sharing a first name the later one is kept,
+			// and a later run replaces the entries of an earlier one.
+			theHasTable.hashTable[friend["first_name"]] = friend["id"];
 		}
 		// result.Error was already checked above, so reaching here always sends success.
 		if(result.Error != null){

@@ -50,6 +50,7 @@ public class facebookGetMultiScore_IdToHashTable : FsmStateAction{
 		if (result.Error != null) 
 		{
 			Util.LogError(result.Error);
+			Fsm.Event(failed);
 			return;
 		}
 		
@@ -67,14 +68,13 @@ public class facebookGetMultiScore_IdToHashTable : FsmStateAction{
 			// holds id to decimal text, e.g. 1500.0 becomes "1500".
 			int scoreValue = getScoreFromEntry(entry);
 			entry["score"] = scoreValue.ToString() ;
-			// Add throws if the same user id appears twice or is already in the table from an
-			// earlier run.
-			theHasTable.hashTable.Add(userId , entry["score"]);
+			// A user id already in the table, from this answer or an earlier run, gets the new score.
+			theHasTable.hashTable[userId] = entry["score"];
 
 		}
-		// Success depends on the table count, so entries left from a previous run make this
-		// succeed even when the response was empty.
-		if(theHasTable.hashTable.Count > 0){
+		// Success depends on this response, so entries left from a previous run make no empty
+		// response succeed.
+		if(scoresList.Count > 0){
 			Fsm.Event(success);
 		}else if(result.ToString() != null){
 			Fsm.Event(failed);

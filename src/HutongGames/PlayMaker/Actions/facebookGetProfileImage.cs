@@ -50,6 +50,7 @@ public class facebookGetProfileImage : FsmStateAction
 	/// </summary>
 	public override void OnEnter()
 	{
+		wwwObject = null;
 		if(userID.Value == null){
 			return;
 		}

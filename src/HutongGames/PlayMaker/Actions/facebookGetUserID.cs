@@ -50,9 +50,9 @@ public class facebookGetUserID : FsmStateAction{
 		}
 
 		// The body is parsed even when an error came back; a missing "id" or non-object body
-		// throws before the error branch.
+		// leaves UserID null.
 		var dict = Json.Deserialize(responseText) as IDictionary;
-		UserID = dict["id"].ToString() ;
+		UserID = dict != null && dict.Contains("id") ? dict["id"].ToString() : null;
 
 		if(result.Error != null){
 
@@ -66,13 +66,12 @@ public class facebookGetUserID : FsmStateAction{
 				Fsm.Event(failed);
 			}
 		}else{
-			// The event is sent before the value is stored, so the next state may read the
-			// previous value.
+			// The value is stored before the event, so the next state reads it.
+			storeUserID.Value = UserID;
+			infoPreview = UserID;
 			if(success != null){
 				Fsm.Event(success);
 			}
-			storeUserID.Value = UserID;
-			infoPreview = UserID;
 		}
 
 		//No event specified = end

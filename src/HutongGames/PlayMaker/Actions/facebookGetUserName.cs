@@ -50,10 +50,9 @@ public class facebookGetUserName : FsmStateAction{
 			responseText= result.Text;
 		}
 		
-		// Parsing comes before the error check, so an error body without "name" throws instead of
-		// sending failed.
+		// Parsing comes before the error check; an error body without "name" leaves UserName null.
 		var dict = Json.Deserialize(responseText) as IDictionary;
-		UserName = dict["name"].ToString() ;
+		UserName = dict != null && dict.Contains("name") ? dict["name"].ToString() : null;
 		
 		if(result.Error != null){
 			
@@ -67,13 +66,13 @@ public class facebookGetUserName : FsmStateAction{
 				Fsm.Event(failed);
 			}
 		}else{
-			// Success is sent before storeUserName is written, so listeners on that event may see
-			// the old name.
+			// storeUserName is written before success is sent, so listeners on that event see
+			// the new name.
+			storeUserName.Value = UserName;
+			infoPreview = UserName;
 			if(success != null){
 				Fsm.Event(success);
 			}
-			storeUserName.Value = UserName;
-			infoPreview = UserName;
 		}
 		
 		//No event specified = end

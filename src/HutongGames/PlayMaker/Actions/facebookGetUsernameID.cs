@@ -57,10 +57,10 @@ public class facebookGetUsernameID : FsmStateAction{
 			responseText= result.Text;
 		}
 		
-		// Both fields are read before checking the error, so a missing key throws first.
+		// Both fields are read before checking the error; a missing key leaves its field null.
 		var dict = Json.Deserialize(responseText) as IDictionary;
-		UserName = dict["name"].ToString() ;
-		UserID = dict["id"].ToString() ;
+		UserName = dict != null && dict.Contains("name") ? dict["name"].ToString() : null;
+		UserID = dict != null && dict.Contains("id") ? dict["id"].ToString() : null;
 		
 		if(result.Error != null){
 			

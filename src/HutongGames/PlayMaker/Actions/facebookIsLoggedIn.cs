@@ -24,22 +24,22 @@ public class facebookIsLoggedIn : FsmStateAction{
 	public override void OnEnter(){
 		if(FB.IsLoggedIn){
 			
+			// Stored before the event, so the next state reads the new value.
+			storeBool.Value = FB.IsLoggedIn;
 			if(isLogged !=  null){
 				Fsm.Event(isLogged);
 			}
-			// Stored after the event, so the next state may read the stale value.
-			storeBool.Value = FB.IsLoggedIn;
 
 			infoPreview = "YES";
 			
 		}else{
 
 			// The preview text is set only when an isNotLogged event exists.
+			storeBool.Value = FB.IsLoggedIn;
 			if(isNotLogged !=  null){
 				Fsm.Event(isNotLogged);
 				infoPreview = "User is NOT logged yet";
 			}
-			storeBool.Value = FB.IsLoggedIn;
 		}
 
 

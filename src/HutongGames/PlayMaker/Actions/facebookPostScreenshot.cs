@@ -36,9 +36,10 @@ public class facebookPostScreenshot : FsmStateAction{
 	private Component addedComponent;
 
 	/// <summary>
-	/// A null owner leaves the action running with nothing to do.
+	/// A null owner, or no login, leaves the action running with nothing to do.
 	/// </summary>
 	public override void OnEnter(){
+		go = null;
 		if(FB.IsLoggedIn){
 			go = Fsm.GetOwnerDefaultTarget(gameObject);
 			

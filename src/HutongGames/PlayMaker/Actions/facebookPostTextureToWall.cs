@@ -56,8 +56,8 @@ public class facebookPostTextureToWall : FsmStateAction{
 	void Callback(FBResult result)
 	{
 
-			// Finishes only when both events are set, then sends one of them.
-			if(success != null && failed != null) {
+			// No event specified = end; otherwise one of them is sent.
+			if(success == null && failed == null) {
 				Finish();
 			}
 

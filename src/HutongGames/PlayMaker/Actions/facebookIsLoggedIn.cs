@@ -34,8 +34,8 @@ public class facebookIsLoggedIn : FsmStateAction{
 			
 		}else{
 
-			// The preview text is set only when an isNotLogged event exists.
 			storeBool.Value = FB.IsLoggedIn;
+			// The preview text is set only when an isNotLogged event exists.
 			if(isNotLogged !=  null){
 				Fsm.Event(isNotLogged);
 				infoPreview = "User is NOT logged yet";

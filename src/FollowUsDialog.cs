@@ -82,7 +82,7 @@ public class FollowUsDialog : MonoBehaviour {
 		LocalStorage.SaveLong(LocalStorageKey.FollowUsCount, -1);
 		AnalyticsManager.instance.Clicked(Scene.Levels, TrackedButton.TwitterFollow);
 		OnlineServicesManager.instance.OpenTwitter();
-		facebookIsClicked = true;
+		twitterIsClicked = true;
 		if (facebookIsClicked && twitterIsClicked) {
 			director.ShowLevelSelectPanel();
 		}
@@ -92,7 +92,7 @@ public class FollowUsDialog : MonoBehaviour {
 		LocalStorage.SaveLong(LocalStorageKey.FollowUsCount, -1);
 		AnalyticsManager.instance.Clicked(Scene.Levels, TrackedButton.FacebookFollow);
 		OnlineServicesManager.instance.OpenFacebook();
-		twitterIsClicked = true;
+		facebookIsClicked = true;
 		if (facebookIsClicked && twitterIsClicked) {
 			director.ShowLevelSelectPanel();
 		}

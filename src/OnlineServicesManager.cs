@@ -220,22 +220,22 @@ public class OnlineServicesManager : MonoBehaviour
 				}
 
 				var dict = Json.Deserialize(result.Text) as Dictionary<string, object>;
-				object scoresh;
+				object data;
 
-				var scoresList = new List<object>();
+				var friendEntries = new List<object>();
 				// A response without "data" yields an empty list, which is still cached.
-				if(dict.TryGetValue("data", out scoresh))
+				if(dict.TryGetValue("data", out data))
 				{
-					scoresList = (List<object>) scoresh;
+					friendEntries = (List<object>) data;
 				}
 
 				List<FacebookFriend> friendList = new List<FacebookFriend>();
 				// Each entry must be a dictionary with string "id" and "name"; any other shape
 				// throws inside the callback.
-				foreach (Dictionary<string, object> score in scoresList)
+				foreach (Dictionary<string, object> friendEntry in friendEntries)
 				{
-					string userId = (string) score["id"];
-					string userName = (string) score["name"];
+					string userId = (string) friendEntry["id"];
+					string userName = (string) friendEntry["name"];
 					friendList.Add(new FacebookFriend(userId, userName));
 				}
 

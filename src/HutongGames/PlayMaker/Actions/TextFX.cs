@@ -28,10 +28,10 @@ namespace HutongGames.PlayMaker.Actions
 
 		public override void OnEnter ()
 		{
-			RuntTextFX();
+			RunTextFX();
 		}
 		
-		private void RuntTextFX(){
+		private void RunTextFX(){
 			GameObject gameObject = this.gameObject.OwnerOption == OwnerDefaultOption.UseOwner ? Owner : this.gameObject.GameObject.Value;
 			if (gameObject == null) {
 				return;

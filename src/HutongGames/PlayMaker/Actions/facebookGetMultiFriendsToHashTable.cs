@@ -29,7 +29,7 @@ public class facebookGetMultiFriendsToHashTable : FsmStateAction{
 	public string des2 = "Get friends of all App Users in Friend List. Max 100 results";
 
 	static List<object> friends= null;
-	private PlayMakerHashTableProxy theHasTable;
+	private PlayMakerHashTableProxy theHashTable;
 	private bool retried;
 
 	/// <summary>
@@ -39,7 +39,7 @@ public class facebookGetMultiFriendsToHashTable : FsmStateAction{
 	public override void OnEnter(){
 		retried = false;
 		if(FB.IsLoggedIn){
-			theHasTable = Fsm.GetOwnerDefaultTarget (theOwner).GetComponent<PlayMakerHashTableProxy> ();
+			theHashTable = Fsm.GetOwnerDefaultTarget (theOwner).GetComponent<PlayMakerHashTableProxy> ();
 			FB.API("/me?fields=id,first_name,friends.limit("+numberOfFriends.Value+").fields(first_name,id)", Facebook.HttpMethod.GET, APICallback);
 
 		}
@@ -73,7 +73,7 @@ public class facebookGetMultiFriendsToHashTable : FsmStateAction{
 			friend["first_name"] = (string)entry["first_name"];
 			// Keys are first names, so of two friends sharing a first name the later one is kept,
 			// and a later run replaces the entries of an earlier one.
-			theHasTable.hashTable[friend["first_name"]] = friend["id"];
+			theHashTable.hashTable[friend["first_name"]] = friend["id"];
 		}
 		// result.Error was already checked above, so reaching here always sends success.
 		if(result.Error != null){

@@ -27,7 +27,7 @@ public class facebookGetMultiScore_IdToHashTable : FsmStateAction{
 	[UIHint(UIHint.Description)]
 	public string des2 = "Get scores of all App Users. Max 100 results";
 
-	private PlayMakerHashTableProxy theHasTable;
+	private PlayMakerHashTableProxy theHashTable;
 	static Dictionary<string, string> profile ;
 
 	/// <summary>
@@ -35,7 +35,7 @@ public class facebookGetMultiScore_IdToHashTable : FsmStateAction{
 	/// </summary>
 	public override void OnEnter(){
 		if(FB.IsLoggedIn){
-			theHasTable = Fsm.GetOwnerDefaultTarget (theOwner) .GetComponent<PlayMakerHashTableProxy>();
+			theHashTable = Fsm.GetOwnerDefaultTarget (theOwner) .GetComponent<PlayMakerHashTableProxy>();
 			FB.API("/app/scores?fields=score,user.limit(" + numberOfScores.Value + ")", Facebook.HttpMethod.GET, ScoresCallback);
 
 		}
@@ -69,7 +69,7 @@ public class facebookGetMultiScore_IdToHashTable : FsmStateAction{
 			int scoreValue = getScoreFromEntry(entry);
 			entry["score"] = scoreValue.ToString() ;
 			// A user id already in the table, from this answer or an earlier run, gets the new score.
-			theHasTable.hashTable[userId] = entry["score"];
+			theHashTable.hashTable[userId] = entry["score"];
 
 		}
 		// Success depends on this response, so entries left from a previous run make no empty

@@ -15,9 +15,9 @@ public class facebookGetProfileImage : FsmStateAction
 	/// The profile picture address is built from these three pieces with the user ID placed between
 	/// the second and third.
 	/// </summary>
-	string s1 = "https";
-	string s2 = "://graph.facebook.com/";
-	string s3 = "/picture?type=large";
+	string scheme = "https";
+	string graphHost = "://graph.facebook.com/";
+	string pictureQuery = "/picture?type=large";
 
 	
 	[Tooltip("Gets a Texture from the url.")]
@@ -54,7 +54,7 @@ public class facebookGetProfileImage : FsmStateAction
 		if(userID.Value == null){
 			return;
 		}
-		url = s1 + s2+ userID.Value + s3;
+		url = scheme + graphHost+ userID.Value + pictureQuery;
 		
 		if (string.IsNullOrEmpty(url))
 		{

@@ -17,9 +17,9 @@ public class facebookInviteFriend : FsmStateAction{
 	/// <summary>
 	/// JSON arrays for the request dialog's filters, one per showUp option.
 	/// </summary>
-	private string op1 = "[\"all\"]";
-	private string op2 = "[\"app_users\"]";
-	private string op3 = "[\"app_non_users\"]";
+	private string allFilter = "[\"all\"]";
+	private string appUsersFilter = "[\"app_users\"]";
+	private string appNonUsersFilter = "[\"app_non_users\"]";
 	[UIHint(UIHint.Description)]
 	public string des1 = "Use this only when user is Logged-In successfully";
 	[ActionSection("SETTINGS")]
@@ -56,13 +56,13 @@ public class facebookInviteFriend : FsmStateAction{
 			}
 
 			if(sendTo == showUp.theOptions.All){
-				FriendSelectorFilters = op1;
+				FriendSelectorFilters = allFilter;
 			}
 			if(sendTo == showUp.theOptions.AppUsers){
-				FriendSelectorFilters = op2;
+				FriendSelectorFilters = appUsersFilter;
 			}
 			if(sendTo == showUp.theOptions.AppNonUser){
-				FriendSelectorFilters = op3;
+				FriendSelectorFilters = appNonUsersFilter;
 			}
 			
 			CallAppRequestAsFriendSelector();

@@ -78,8 +78,7 @@ public class GameSceneDirector : MonoBehaviour
             CurrentLevel = LevelDefinitions.CreateInstance( TrainingLevel, LevelNum );
         else
         {
-            CurrentLevel = ( ( Component ) levelDefinitionObj.GetComponent( typeof ( ILevelDefinition ) ) ) as
-                           ILevelDefinition;
+            CurrentLevel = levelDefinitionObj.GetComponent( typeof ( ILevelDefinition ) ) as ILevelDefinition;
             LevelNum = CurrentLevel.LevelNum;
         }
     }

@@ -53,7 +53,7 @@ public class LocalStorage
 		}
 		else
 		{
-			return (T) DeserializeObject<T>(xml);
+			return DeserializeObject<T>(xml);
 		}
 	}
 

@@ -43,8 +43,7 @@ public class facebookGetScore : FsmStateAction{
 		}
 
 		var dict = Json.Deserialize(result.Text) as Dictionary<string, object>;
-		List <object> _myScoreList = new List<object> ();
-		_myScoreList = (List<object>)dict["data"];
+		List <object> _myScoreList = (List<object>)dict["data"];
 		// A player who has set no score yet gets an empty data list.
 		if(_myScoreList.Count == 0) {
 			Fsm.Event(failed);

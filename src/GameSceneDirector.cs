@@ -155,7 +155,7 @@ public class GameSceneDirector : MonoBehaviour
 
 		// Numbered levels start at 1. A level below 1 is reported by its training name, and
 		// nothing is reported when that name is null.
-		if ( CurrentLevel.LevelNum >= 1 )
+		if ( CurrentLevel.LevelNum >= LevelDefinitions.FIRST_LEVEL )
 			AnalyticsManager.instance.PlayLevel( CurrentLevel.LevelNum.ToString() );
 		else if ( TrainingLevel != null )
 			AnalyticsManager.instance.PlayLevel( TrainingLevel );

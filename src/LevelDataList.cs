@@ -43,12 +43,12 @@ public class LevelDataList : AbstractGameData
 		// No level has been saved yet, so level 1 is the unlocked level.
 		if (levelDataList == null || levelDataList.Length <= 1)  // only level 0 exists
 		{
-			return 1;
+			return LevelDefinitions.FIRST_LEVEL;
 		}
 		else
 		{
 			int lastLevel = LevelDefinitions.LAST_LEVEL;
-			for(int level = 1; level < levelDataList.Length; level++)
+			for(int level = LevelDefinitions.FIRST_LEVEL; level < levelDataList.Length; level++)
 			{
 				// The first level with no stars is unlocked; progress stops at LAST_LEVEL even
 				// when it has stars.

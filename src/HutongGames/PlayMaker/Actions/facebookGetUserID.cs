@@ -43,11 +43,7 @@ public class facebookGetUserID : FsmStateAction{
 		string UserID = null;
 
 
-		if(result.Error != null){
-			responseText= result.Text;
-		}else{
-			responseText= result.Text;
-		}
+		responseText= result.Text;
 
 		// The body is parsed even when an error came back; a missing "id" or non-object body
 		// leaves UserID null.

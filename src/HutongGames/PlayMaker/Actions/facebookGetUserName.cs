@@ -44,11 +44,7 @@ public class facebookGetUserName : FsmStateAction{
 		string UserName = null;
 		
 		
-		if(result.Error != null){
-			responseText= result.Text;
-		}else{
-			responseText= result.Text;
-		}
+		responseText= result.Text;
 		
 		// Parsing comes before the error check; an error body without "name" leaves UserName null.
 		var dict = Json.Deserialize(responseText) as IDictionary;

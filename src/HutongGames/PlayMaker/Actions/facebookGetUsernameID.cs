@@ -51,11 +51,7 @@ public class facebookGetUsernameID : FsmStateAction{
 		string UserID  = null;
 
 
-		if(result.Error != null){
-			responseText= result.Text;
-		}else{
-			responseText= result.Text;
-		}
+		responseText= result.Text;
 		
 		// Both fields are read before checking the error; a missing key leaves its field null.
 		var dict = Json.Deserialize(responseText) as IDictionary;

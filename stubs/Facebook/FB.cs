@@ -1,5 +1,6 @@
 // Stand-in for the Facebook Unity SDK: FB, FBResult and the Facebook delegates as the game's scripts
-// call them. Each call but Init answers at once, from the account, friends and scores set in FacebookStandIn.
+// call them. Each call but Init answers at once, from the account, friends and scores set in FacebookStandIn;
+// Graph calls answer a frame later when a test sets FacebookStandIn.AnswerGraphLater.
 using System.Collections.Generic;
 using Facebook;
 using UnityEngine;
@@ -64,12 +65,12 @@ public static class FB
 
 	public static void API(string query, HttpMethod method, FacebookDelegate callback, Dictionary<string, string> formData = null)
 	{
-		Reply(callback, FacebookStandIn.AnswerApi(query, method, formData, formData));
+		ReplyGraph(callback, FacebookStandIn.AnswerApi(query, method, formData, formData));
 	}
 
 	public static void API(string query, HttpMethod method, FacebookDelegate callback, WWWForm form)
 	{
-		Reply(callback, FacebookStandIn.AnswerApi(query, method, null, form));
+		ReplyGraph(callback, FacebookStandIn.AnswerApi(query, method, null, form));
 	}
 
 	public static void Feed(string toId, string link, string linkName, string linkCaption, string linkDescription, string picture,
@@ -94,6 +95,18 @@ public static class FB
 			{ "max_recipients", maxRecipients }, { "data", data }, { "title", title }
 		};
 		Reply(callback, FacebookStandIn.AppRequest(request, to, excludeIds, maxRecipients));
+	}
+
+	static void ReplyGraph(FacebookDelegate callback, FBResult result)
+	{
+		if (FacebookStandIn.AnswerGraphLater)
+		{
+			EngineHost.After(0f, () => Reply(callback, result));
+		}
+		else
+		{
+			Reply(callback, result);
+		}
 	}
 
 	static void Reply(FacebookDelegate callback, FBResult result)

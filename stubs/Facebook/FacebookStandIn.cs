@@ -23,6 +23,8 @@ namespace Facebook
 		// The token checks that the Parse backend and the Graph make fail, as for an expired or
 		// foreign token.
 		public static bool RefuseToken;
+		// Graph answers come a frame later, as over a network, when a test sets this.
+		public static bool AnswerGraphLater;
 
 		public static readonly Dictionary<string, long> Scores = new Dictionary<string, long>();
 		public static readonly List<string> Achievements = new List<string>();
@@ -65,7 +67,7 @@ namespace Facebook
 			EndSession();
 			FB.IsInitialized = false;
 			accountId = null;
-			CancelNextLogin = CancelNextDialog = RefuseToken = false;
+			CancelNextLogin = CancelNextDialog = RefuseToken = AnswerGraphLater = false;
 			friends.Clear();
 			people.Clear();
 			Scores.Clear();

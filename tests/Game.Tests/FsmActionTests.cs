@@ -118,6 +118,24 @@ public class FsmActionTests : GameTest
 		EngineHost.Run(1.5f);
 		Assert.Equal("Logged Out", fsm.ActiveStateName);
 		Assert.Equal("public_profile", login.askFor);
+
+		// Answered a frame later, the ID and the name are stored before the next state reads them.
+		FacebookStandIn.AnswerGraphLater = true;
+		FsmString laterId = new FsmString(), laterName = new FsmString();
+		string nameRead = null;
+		Fsm later = NewFsm();
+		later.AddState("Log In", LoginRequest());
+		later.AddState("Name", new facebookGetUserName { storeUserName = laterName, success = Ev("Ok") });
+		later.AddState("Read", new CallbackAction { callback = () => nameRead = laterName.Value });
+		later.AddState("Id", new facebookGetUserID { storeUserID = laterId, success = Ev("Ok") });
+		later.AddState("Picture", new facebookGetProfileImage { userID = laterId, isDone = Ev("Ok") });
+		later.AddState("Done");
+		Chain(later, "Ok", "Log In", "Name", "Read");
+		later.AddTransition("Read", Fsm.FINISHED, "Id");
+		Chain(later, "Ok", "Id", "Picture", "Done");
+		EngineHost.Run(1.5f);
+		Assert.Equal("Done", later.ActiveStateName);
+		Assert.Equal("Sam Tester", nameRead);
 	}
 
 	[Theory]

@@ -75,8 +75,7 @@ public class facebookInviteFriend : FsmStateAction{
 	
 	private void CallAppRequestAsFriendSelector()
 	{
-		// Only positive values are kept here, but the unconditional assignment below overrides
-		// that, so zero or negative values are passed on as well.
+		// Only positive values are kept here; zero or negative values leave the limit unset.
 		int? maxRecipients = null;
 		if (maxSelection.Value > 0)
 		{
@@ -90,7 +89,6 @@ public class facebookInviteFriend : FsmStateAction{
 			}
 		}
 		
-		maxRecipients = maxSelection.Value;
 		// An empty exclude list is passed as null; otherwise the IDs are comma-separated.
 		string[] to = FriendSelectorExcludeIds == string.Empty ? null : FriendSelectorExcludeIds.Split(',');
 		

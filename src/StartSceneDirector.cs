@@ -85,7 +85,7 @@ public class StartSceneDirector : MonoBehaviour {
         if(OnlineServicesManager.IsLoaded()){
             AnalyticsManager.instance.Clicked(MyEnums.Scene.Title, MyEnums.TrackedButton.Start);
             yield return 0;                            
-            Application.LoadLevel(1);
+            Application.LoadLevel((int)MyEnums.Scene.Levels);
         }
         else{
             // The listener is registered before loading, so a login that finishes during the load
@@ -124,11 +124,11 @@ public class StartSceneDirector : MonoBehaviour {
             OnlineServicesManager.instance.LoginFacebook();
         }
         else if(ev == MyEnums.OnlineStatusEvent.LoggedOut && !Application.isWebPlayer){
-            Application.LoadLevel(1);              //auto-start. if offline play started it's fine and we want to go to first level
+            Application.LoadLevel((int)MyEnums.Scene.Levels);              //auto-start. if offline play started it's fine and we want to go to first level
         }
         else if(ev == MyEnums.OnlineStatusEvent.LoggedIn){
             //if user logged in on this scene, then go to main game screen
-            Application.LoadLevel(1);                //auto-start. if offline play started it's fine and we want to go to first level
+            Application.LoadLevel((int)MyEnums.Scene.Levels);                //auto-start. if offline play started it's fine and we want to go to first level
         }
         else if(ev == MyEnums.OnlineStatusEvent.Faulted || ev == MyEnums.OnlineStatusEvent.LoggedOut){
             isStartClicked = false; 

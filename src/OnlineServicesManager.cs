@@ -315,14 +315,14 @@ public class OnlineServicesManager : MonoBehaviour
 	{
 		int testGroup = GetTestGroup();
 		// Parse config doesn't work
-		testGroup = 1;
+		testGroup = (int)MyEnums.eTestGroup.A;
 		int adFrequency = 4;
 		if (isParseInitialized)
 		{
 			ParseConfig config = ParseConfig.CurrentConfig;
 			// The default stays when the config lacks the group's key.
 			int configFrequency;
-			if (testGroup == 1)
+			if (testGroup == (int)MyEnums.eTestGroup.A)
 			{
 				if (config.TryGetValue("TestGroupAFrequency", out configFrequency)) adFrequency = configFrequency;
 			}

@@ -20,10 +20,10 @@ public class LeaderboardDataList : AbstractGameData
 		// Another gamer's list is replaced by an empty one; it is not overwritten on disk until
 		// this one is saved.
 		LeaderboardDataList result = LocalStorage.GetSerializable<LeaderboardDataList>(MyEnums.LocalStorageKey.LeaderboardDataList, true);
-		// Discard lowerboard data of another gamer so I do not have to worry 
+		// Discard leaderboard data of another gamer so I do not have to worry 
 		// about viewing it temporarily or about passing between different 
 		// gamers, but I do keep them around locally.  (I do not know of an
-		// easy way to backup lowerboard data and the new method of only 
+		// easy way to backup leaderboard data and the new method of only 
 		// keeping this user's data might be easier.)  Discarding is described
 		// at https://parse.com/questions/resolving-parse-current-user-merge-conflicts
 		// and http://docs.parseplatform.org/android/guide/#saving-and-loading-data-locally

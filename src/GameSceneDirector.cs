@@ -210,8 +210,7 @@ public class GameSceneDirector : MonoBehaviour
     public void LogGame( bool isGameOver = false )
     {
         int newStarCount = PlayerGameData.instance.GetCurrentLevelData().newStarCount;
-        DateTime now = DateTime.Now;
-        var gameSpan = now.Ticks - gameStartTime.Ticks;
+        var gameSpan = DateTime.Now.Ticks - gameStartTime.Ticks;
         long gameSeconds = gameSpan / TimeSpan.TicksPerSecond;
         AnalyticsManager.instance.GameFinished( gameSeconds, LevelNum, newStarCount, isGameOver );
     }

@@ -45,12 +45,10 @@ public class facebookPostToTimeLine : FsmStateAction{
 	/// </summary>
 	private void CallFBFeed()
 	{
-		string userMessage = message.Value;
-	FacebookDelegate postCallback = this.getReport;
 // parameter: toId, link, linkName, linkCaption, linkDescription, picture, mediaSource, actionName, actionLink, reference, properties, callback 
 		
 		FB.Feed(String.Empty,"http://apps.facebook.com/" + FB.AppId + "/?challenge_brag=" + (FB.IsLoggedIn ? FB.UserId : "guest"),
-			        linkText.Value,userMessage,String.Empty,imgURL.Value,String.Empty,String.Empty,String.Empty,String.Empty,null,postCallback);
+			        linkText.Value,message.Value,String.Empty,imgURL.Value,String.Empty,String.Empty,String.Empty,String.Empty,null,getReport);
 	}
 	
 	private void getReport(FBResult result)

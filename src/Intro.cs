@@ -12,8 +12,8 @@ public class Intro : MonoBehaviour {
     }
     
     public void StartParticlesFx2(){
-        foreach(ParticleSystem mb in particlesFx2.GetComponentsInChildren<ParticleSystem>()){
-            mb.Play();
+        foreach(ParticleSystem particles in particlesFx2.GetComponentsInChildren<ParticleSystem>()){
+            particles.Play();
         }
     }
 }

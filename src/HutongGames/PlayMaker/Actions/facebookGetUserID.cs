@@ -39,15 +39,12 @@ public class facebookGetUserID : FsmStateAction{
 
 	private void parseUserInfo(FBResult result)
 	{
-		string responseText;
 		string UserID = null;
 
 
-		responseText= result.Text;
-
 		// The body is parsed even when an error came back; a missing "id" or non-object body
 		// leaves UserID null.
-		var dict = Json.Deserialize(responseText) as IDictionary;
+		var dict = Json.Deserialize(result.Text) as IDictionary;
 		UserID = dict != null && dict.Contains("id") ? dict["id"].ToString() : null;
 
 		if(result.Error != null){

@@ -40,14 +40,11 @@ public class facebookGetUserName : FsmStateAction{
 	/// </summary>
 	private void parseUserInfo(FBResult result)
 	{
-		string responseText;
 		string UserName = null;
 		
 		
-		responseText= result.Text;
-		
 		// Parsing comes before the error check; an error body without "name" leaves UserName null.
-		var dict = Json.Deserialize(responseText) as IDictionary;
+		var dict = Json.Deserialize(result.Text) as IDictionary;
 		UserName = dict != null && dict.Contains("name") ? dict["name"].ToString() : null;
 		
 		if(result.Error != null){

@@ -46,15 +46,12 @@ public class facebookGetUsernameID : FsmStateAction{
 	/// </summary>
 	private void parseUserInfo(FBResult result)
 	{
-		string responseText;
 		string UserName = null;
 		string UserID  = null;
 
 
-		responseText= result.Text;
-		
 		// Both fields are read before checking the error; a missing key leaves its field null.
-		var dict = Json.Deserialize(responseText) as IDictionary;
+		var dict = Json.Deserialize(result.Text) as IDictionary;
 		UserName = dict != null && dict.Contains("name") ? dict["name"].ToString() : null;
 		UserID = dict != null && dict.Contains("id") ? dict["id"].ToString() : null;
 		

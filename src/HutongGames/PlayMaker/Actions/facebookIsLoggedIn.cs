@@ -22,10 +22,10 @@ public class facebookIsLoggedIn : FsmStateAction{
 
 	
 	public override void OnEnter(){
+		// Stored before the event, so the next state reads the new value.
+		storeBool.Value = FB.IsLoggedIn;
 		if(FB.IsLoggedIn){
 			
-			// Stored before the event, so the next state reads the new value.
-			storeBool.Value = FB.IsLoggedIn;
 			if(isLogged !=  null){
 				Fsm.Event(isLogged);
 			}
@@ -34,7 +34,6 @@ public class facebookIsLoggedIn : FsmStateAction{
 			
 		}else{
 
-			storeBool.Value = FB.IsLoggedIn;
 			// The preview text is set only when an isNotLogged event exists.
 			if(isNotLogged !=  null){
 				Fsm.Event(isNotLogged);

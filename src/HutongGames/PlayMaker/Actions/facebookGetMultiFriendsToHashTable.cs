@@ -40,7 +40,7 @@ public class facebookGetMultiFriendsToHashTable : FsmStateAction{
 		retried = false;
 		if(FB.IsLoggedIn){
 			theHashTable = Fsm.GetOwnerDefaultTarget (theOwner).GetComponent<PlayMakerHashTableProxy> ();
-			FB.API("/me?fields=id,first_name,friends.limit("+numberOfFriends.Value+").fields(first_name,id)", Facebook.HttpMethod.GET, APICallback);
+			RequestFriends();
 
 		}
 		else{
@@ -49,6 +49,10 @@ public class facebookGetMultiFriendsToHashTable : FsmStateAction{
 	}
 	
 	
+	private void RequestFriends(){
+		FB.API("/me?fields=id,first_name,friends.limit("+numberOfFriends.Value+").fields(first_name,id)", Facebook.HttpMethod.GET, APICallback);
+	}
+
 	private void APICallback(FBResult result) {
 		Util.Log("APICallback");
 		if (result.Error != null) {
@@ -59,7 +63,7 @@ public class facebookGetMultiFriendsToHashTable : FsmStateAction{
 				return;
 			}
 			retried = true;
-			FB.API("/me?fields=id,first_name,friends.limit("+numberOfFriends.Value+").fields(first_name,id)",      Facebook.HttpMethod.GET, APICallback);
+			RequestFriends();
 			return;
 		}
 		
